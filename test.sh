@@ -9,7 +9,7 @@ app=$(mktemp -d)
 cp -r "$root/src/Web.config" "$root/src/bin" "$app/"
 mkdir "$app/_config"
 printf '%s\n' '/old;/new' '/old?a=1;/exact' '/dup;/first' '/dup;/second' '' '/lonely' \
-  '/third;/kept;/extra' > "$app/_config/redirections.csv"
+  '/third;/kept;/extra' '/tagged;/new?from=old' > "$app/_config/redirections.csv"
 fastcgi-mono-server4 /applications=/:"$app" /socket=tcp:127.0.0.1:9000 > "$app/mono.log" 2>&1 &
 mono=$!
 trap 'kill $mono $(cat "$app/nginx.pid" 2>/dev/null); wait $mono; rm -rf "$app"' EXIT
@@ -30,6 +30,7 @@ check 'path plus query wins over the path alone' '/old?a=1' 301 /exact
 check 'a path-only match keeps the query' '/old?b=2' 301 '/new?b=2'
 check 'the first entry for a source wins' /dup 301 /first
 check 'a one-field line is skipped' /lonely 404 ''
+check 'a kept query joins a target that has its own' '/tagged?b=2' 301 '/new?from=old&b=2'
 check 'after an empty line, a third field is ignored' /third 301 /kept
 echo "$pass passed, $fail failed"
 ((fail == 0))
