@@ -52,8 +52,8 @@ namespace Quasaren.Tools.Altitude2.UrlRedirection.Logic {
             if (_dicRedirection.TryGetValue (url.LocalPath, out redirectionUrl)) {
                 // A path-only match keeps the request's query, e.g. "/old?a=1" with entry
                 // "/old;/new" gives "/new?a=1"; a target with its own query joins it with "&".
-                redirectionUrl = redirectionUrl.Contains ("?") && url.Query.Length > 1
-                    ? redirectionUrl + "&" + url.Query.Substring (1) : redirectionUrl + url.Query;
+                redirectionUrl += redirectionUrl.Contains ("?") && url.Query.Length > 1
+                    ? "&" + url.Query.Substring (1) : url.Query;
                 return true;            
             }
 
